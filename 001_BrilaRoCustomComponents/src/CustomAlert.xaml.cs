@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 using BrilaRo.Utilities.Extensions;
 
 namespace BrilaRo.CustomComponents {
-    [XamlFilePath("CustomComponents/CustomAlert.xaml")]
     public partial class CustomAlert : PopupPage {
         public static string DefaultTitleFontFamily { get; set; }
 
@@ -34,12 +33,12 @@ namespace BrilaRo.CustomComponents {
 
         public CustomAlert(string titleText, string subtitleText, string cancelButtonText = "Ok") {
             InitializeComponent();
+            // The defaults go first, so the given texts stay.
+            CommonInit();
 
             TitleLabel.Text = titleText;
             SubtitleLabel.Text = subtitleText;
             CancelButton.Text = cancelButtonText;
-
-            CommonInit();
         }
 
         public CustomAlert() {
