@@ -29,9 +29,9 @@ namespace BrilaRo.Services
                     return tabbedPage.CurrentPage.Navigation;
                 }
 
-                // A NavigationPage at the bottom of the modal stack takes precedence, so pushes
-                // land inside that modal instead of behind it.
-                var navigationParent = Application.Current.MainPage.Navigation.ModalStack.FirstOrDefault();
+                // A NavigationPage at the top of the modal stack takes precedence, so pushes land
+                // inside the modal on screen instead of behind it.
+                var navigationParent = Application.Current.MainPage.Navigation.ModalStack.LastOrDefault();
 
                 if (navigationParent is NavigationPage navPage)
                 {
@@ -238,13 +238,13 @@ namespace BrilaRo.Services
             return await TaskHelpers.FuncOnMainThreadAsync<Page>(async () =>
             {
                 var navigationStack = Navigation.NavigationStack;
-                var previousPage = navigationStack.LastOrDefault(p => p.GetType() == typeof(T));
+                var previousPage = navigationStack.LastOrDefault(p => (p as IBaseContentPage)?.ViewModel is T);
 
-                // When no page of type T is on the stack, the stack is left alone and null is
-                // returned.
-                if (previousPage != null)
+                // When no page with a view model of type T is on the stack, the stack is left
+                // alone and null is returned.
+                while (previousPage != null && Navigation.NavigationStack.Last() != previousPage)
                 {
-                    await Navigation.PopToRootAsync(animated);
+                    await Navigation.PopAsync(animated);
                 }
 
                 return previousPage;
