@@ -1,5 +1,5 @@
 // Stand-in for the Xamarin.Forms platform that a device gives: sets up Device and the system
-// resources, loads an Application and gives each WebView in its pages a Browser.
+// resources, loads an Application and gives each WebView in its pages a WebViewBrowser.
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -32,7 +32,7 @@ namespace FormsPlatform
         {
             if (element is WebView webView)
             {
-                Browser.Attach(webView);
+                WebViewBrowser.Attach(webView);
             }
 
             foreach (Element child in ((IElementController)element).LogicalChildren.ToList())

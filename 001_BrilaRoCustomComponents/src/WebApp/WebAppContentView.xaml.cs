@@ -431,6 +431,7 @@ namespace BrilaRo.CustomComponents.WebApp
                 {
                     CookiesSaved?.Invoke(this, new CookiesSavedEventArgs
                     {
+                        Source = this,
                         Url = e.Url
                     });
                 }

@@ -14,11 +14,11 @@ using Xamarin.Forms;
 
 namespace FormsPlatform
 {
-    public class Browser
+    public class WebViewBrowser
     {
         private const string _blankUrl = "about:blank";
 
-        private static readonly ConditionalWeakTable<WebView, Browser> _browsers = new ConditionalWeakTable<WebView, Browser>();
+        private static readonly ConditionalWeakTable<WebView, WebViewBrowser> _browsers = new ConditionalWeakTable<WebView, WebViewBrowser>();
 
         /// <summary>
         /// The device's one cookie store, shared by every browser, in the order the cookies were
@@ -30,7 +30,7 @@ namespace FormsPlatform
         private readonly Engine _engine = new Engine();
         private readonly List<string> _history = new List<string>();
 
-        private Browser(WebView webView)
+        private WebViewBrowser(WebView webView)
         {
             _webView = webView;
             _engine.SetValue("_getCookie", new Func<string>(GetCookie))
@@ -68,9 +68,9 @@ namespace FormsPlatform
         /// <summary>
         /// The browser of a WebView in the loaded application, or null.
         /// </summary>
-        public static Browser Of(WebView webView)
+        public static WebViewBrowser Of(WebView webView)
         {
-            return _browsers.TryGetValue(webView, out Browser browser) ? browser : null;
+            return _browsers.TryGetValue(webView, out WebViewBrowser browser) ? browser : null;
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace FormsPlatform
         {
             if (Of(webView) == null)
             {
-                var browser = new Browser(webView);
+                var browser = new WebViewBrowser(webView);
                 _browsers.Add(webView, browser);
                 // A renderer loads the Source that the WebView already has when it is created.
                 browser.LoadSource();
