@@ -38,6 +38,7 @@ namespace Tests
 
         public WebAppContentViewTests()
         {
+            TestPlatform.Start(_page);
             DependencyService.RegisterSingleton<IClearCookies>(_clearCookies);
             // Each test starts with no cookies on the device and none saved.
             new WebAppContentView { RememberCookies = false };
