@@ -57,8 +57,7 @@ namespace Tests
 
             _activity.PerformCreate(new Bundle());
 
-            Assert.Equal(Resource.Layout.Tabbar, _activity.InflatedTabLayoutResource);
-            Assert.Equal(Resource.Layout.Toolbar, _activity.InflatedToolbarResource);
+            Assert.Contains($"inflated tab layout 0x{Resource.Layout.Tabbar:x8} and toolbar 0x{Resource.Layout.Toolbar:x8}", AndroidDevice.Shown);
             Assert.Equal("QuariLix", Assert.IsType<App>(Application.Current).MainPage.Title);
             Assert.Equal(fastRenderers, Device.Flags.Contains("FastRenderers_Experimental"));
             Assert.Contains($"CachedImageRenderer.Init: fast renderer {fastRenderers}", AndroidDevice.Shown);

@@ -36,18 +36,12 @@ namespace Xamarin.Forms.Platform.Android
         public static int ToolbarResource { get; set; }
 
         /// <summary>
-        /// The layouts that OnCreate inflated.
+        /// Inflates the tab layout and toolbar set at this moment.
         /// </summary>
-        public int InflatedTabLayoutResource { get; private set; }
-
-        public int InflatedToolbarResource { get; private set; }
-
         protected override void OnCreate(Bundle savedInstanceState)
         {
-            InflatedTabLayoutResource = TabLayoutResource;
-            InflatedToolbarResource = ToolbarResource;
-            base.OnCreate(savedInstanceState);
             AndroidDevice.Show($"inflated tab layout 0x{TabLayoutResource:x8} and toolbar 0x{ToolbarResource:x8}");
+            base.OnCreate(savedInstanceState);
         }
 
         protected void LoadApplication(Application application)
