@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using BrilaRo.Services;
 using BrilaRo.Utilities;
@@ -115,6 +116,11 @@ namespace Tests
         [Fact]
         public async Task PopsReturnWhatTheyPopped()
         {
+            // Before any pop has run, a pop on an empty stack pops nothing.
+            typeof(NavigationService).GetField("_lastPopAsyncTask", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            TestPlatform.Start();
+            Assert.Null(await _navigationService.PopAsync());
+
             NavigationPage root = StartWithNavigationRoot();
             await _navigationService.PushAsync(new FirstViewModel());
             await _navigationService.PushAsync(new SecondViewModel());

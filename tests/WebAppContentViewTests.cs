@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
 using BrilaRo.CustomComponents.WebApp;
@@ -141,6 +142,13 @@ namespace Tests
             BrowserOf(view).Navigate(_nextUrl);
             await TestPlatform.WaitUntil(() => _events.Contains($"CookiesSaved {_nextUrl} True"));
 
+            // A host whose name only begins with the portal's is outside it: its cookies are not
+            // saved as the portal's.
+            await view.EvaluateJavaScriptAsync("document.cookie = 'other=1'");
+            BrowserOf(view).Navigate("https://portal.example.net/");
+            await Task.Delay(1000);
+            Assert.DoesNotContain("CookiesSaved https://portal.example.net/ True", _events);
+
             // The app starts again: the device's cookies are gone, the saved ones stay.
             WebViewBrowser.ClearCookies();
             WebAppContentView freshView = PlaceView();
@@ -158,6 +166,26 @@ namespace Tests
             freshView.RememberCookies = false;
             Assert.Equal(clearCalls + 1, _clearCookies.Calls);
             Assert.Equal("", await freshView.EvaluateJavaScriptAsync("document.cookie"));
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private WeakReference PlaceAndRemoveView()
+        {
+            var view = PlaceView();
+            _page.Content = null;
+            return new WeakReference(view);
+        }
+
+        [Fact]
+        public void ARemovedViewIsReleased()
+        {
+            WeakReference removedView = PlaceAndRemoveView();
+
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            GC.Collect();
+
+            Assert.False(removedView.IsAlive);
         }
 
         [Fact]

@@ -209,8 +209,9 @@ namespace BrilaRo.CustomComponents.WebApp
                 nameof(BackButtonOniOSImageSource),
                 typeof(ImageSource),
                 typeof(WebAppContentView),
-                ImageSource.FromFile("back_button"),
-                BindingMode.OneWay);
+                null,
+                BindingMode.OneWay,
+                defaultValueCreator: bindable => ImageSource.FromFile("back_button"));
 
         /// <summary>
         /// The <see cref="ImageSource"/> used for rendering Back Button on iOS.
@@ -229,8 +230,9 @@ namespace BrilaRo.CustomComponents.WebApp
                 nameof(UrlsThatShouldBeBlocked),
                 typeof(ISet<string>),
                 typeof(WebAppContentView),
-                new HashSet<string>{_aboutBlankUrl},
-                BindingMode.OneWay);
+                null,
+                BindingMode.OneWay,
+                defaultValueCreator: bindable => new HashSet<string>{_aboutBlankUrl});
 
         /// <summary>
         /// List of urls that should be blocked (navigation interrupted).
@@ -482,9 +484,11 @@ namespace BrilaRo.CustomComponents.WebApp
                 // The view can get a parent before MainPage exists, so subscribing waits for it.
                 await TaskHelpers.WaitWhile(() => Application.Current.MainPage is null);
 
+                Application.Current.MainPage.DescendantRemoved -= OnDescendantRemoved;
                 Application.Current.MainPage.DescendantRemoved += OnDescendantRemoved;
             }).Forget();
 
+            Application.Current.PropertyChanging -= OnPropertyChanging;
             Application.Current.PropertyChanging += OnPropertyChanging;
         }
 
@@ -514,11 +518,13 @@ namespace BrilaRo.CustomComponents.WebApp
 
         private void OnDescendantRemoved(object sender, ElementEventArgs e)
         {
-            // Removing this view from MainPage's tree stops the polling loop.
+            // Removing this view from MainPage's tree stops the polling loop and releases its
+            // handlers; OnParentSet subscribes them again if the view is added back.
             if (e.Element.Equals(this))
             {
                 _isBeingDestroyed = true;
                 Application.Current.MainPage.DescendantRemoved -= OnDescendantRemoved;
+                Application.Current.PropertyChanging -= OnPropertyChanging;
             }
         }
 
@@ -577,7 +583,7 @@ namespace BrilaRo.CustomComponents.WebApp
         /// </summary>
         private bool ShouldIgnoreExternalUrl(string url)
         {
-            if (!url.StartsWith(LaunchBaseUrl, StringComparison.CurrentCulture)
+            if (!IsUnderLaunchBaseUrl(url)
                 && !url.StartsWith("blob:", StringComparison.CurrentCulture))
             {
                 // A null callback gives null, then ?? true, so the URL is ignored. Only a callback
@@ -589,6 +595,16 @@ namespace BrilaRo.CustomComponents.WebApp
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// True when the URL's scheme and host are those of LaunchBaseUrl, so a host whose name
+        /// only begins with the launch host is outside it.
+        /// </summary>
+        internal bool IsUnderLaunchBaseUrl(string url)
+        {
+            return Uri.TryCreate(url, UriKind.Absolute, out Uri uri)
+                && (uri.Scheme + "://" + uri.Host).Equals(LaunchBaseUrl);
         }
 
         private bool DidOpenInExternalBrowser(string url)

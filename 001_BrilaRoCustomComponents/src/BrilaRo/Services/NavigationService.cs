@@ -117,8 +117,9 @@ namespace BrilaRo.Services
                 var page = PagesIoCContainer.GetPage(viewModel.GetType());
                 var modalStack = Navigation.ModalStack;
 
-                // Avoid double push if the last modal page is of the same type
-                if (modalStack.Any() && modalStack.Last().GetType().Equals(page.GetType()))
+                // Avoid double push if the last modal page, or the page it wraps, is of the same type
+                var lastModalPage = (modalStack.LastOrDefault() as NavigationPage)?.RootPage ?? modalStack.LastOrDefault();
+                if (lastModalPage != null && lastModalPage.GetType().Equals(page.GetType()))
                 {
                     // model page of the same type is already on the top of the stack
                     return;
@@ -140,7 +141,7 @@ namespace BrilaRo.Services
 
                 // When wrapped, the modal stack holds the NavigationPage rather than the page
                 // itself.
-                _lastPushAsyncTask = Navigation.PushModalAsync(wrapInNavigation ? new NavigationPage(page) : page);
+                _lastPushAsyncTask = Navigation.PushModalAsync(wrapInNavigation ? new NavigationPage(page) : page, animated);
 
                 await _lastPushAsyncTask;
 
@@ -180,10 +181,10 @@ namespace BrilaRo.Services
             return await TaskHelpers.FuncOnMainThreadAsync<Page>(async () =>
             {
                 // While a pop is running, callers get that same pop's result instead of popping a
-                // second page.
+                // second page. With an empty stack and no pop run yet, nothing is popped.
                 if (!IsLastPopAsyncTaskCompleted() || !Navigation.NavigationStack.Any())
                 {
-                    return await _lastPopAsyncTask;
+                    return _lastPopAsyncTask == null ? null : await _lastPopAsyncTask;
                 }
                 
                 _lastPopAsyncTask = Navigation.PopAsync(animated);

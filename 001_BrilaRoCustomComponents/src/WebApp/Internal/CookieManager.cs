@@ -85,7 +85,7 @@ namespace BrilaRo.CustomComponents.WebApp.Internal
         {
             bool handledCookiesSuccessfully = false;
             // Make sure current form web action/frame/etc. is completed like that (scheduled right after form loads)
-            if (forUrl.StartsWith(_webAppContentView.LaunchBaseUrl, System.StringComparison.CurrentCulture))
+            if (_webAppContentView.IsUnderLaunchBaseUrl(forUrl))
             {
                 // Lets the page settle for 500 ms, then saves only if it is still on forUrl.
                 await Task.Delay(500);
