@@ -158,7 +158,7 @@ namespace QuariLix.Droid
         private void SetUIFlags()
         {
             // Level 21 is the first level where the window can draw system bar backgrounds.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 //Toggle the stable and fullscreen layout flags
                 var statusBarVisibility = (int)Window.DecorView.SystemUiVisibility;
@@ -181,7 +181,7 @@ namespace QuariLix.Droid
             var buildVersion = Android.OS.Build.VERSION.SdkInt;
             // Levels 21 and 23 disable fast renderers; every other level enables them, including
             // ones below 21.
-            if (buildVersion == (BuildVersionCodes)21 || buildVersion == (BuildVersionCodes)23)
+            if (buildVersion == BuildVersionCodes.Lollipop || buildVersion == BuildVersionCodes.M)
             {
                 return false;
             }
